@@ -45,18 +45,18 @@ public class Bootstrapper : IPluginBootstrapper
         this.RegisterSprite(world, SpriteIds.PrisonerIdle, "Sprites/prisoner_idle.png");
 
         // The argument order is positional and must match the WallSprites constructor.
-        // Horizontal-only images are reused for the vertical pieces through the Transpose
-        // rotation, so the brick set needs no separate vertical files.
+        // Horizontal-only images are reused for the vertical pieces through a quarter turn
+        // clockwise (Rotate90), so the brick set needs no separate vertical files.
         WallSprites brickWallSprites = new(
             WallTypeIds.Brick,
             new Sprite(SpriteIds.BrickWallBody),
-            new Sprite(SpriteIds.BrickWallBody) { Rotation = (RotationValue)RotationValue.RotationMode.Transpose },
+            new Sprite(SpriteIds.BrickWallBody) { Rotation = (RotationValue)RotationValue.RotationMode.Rotate90 },
             new Sprite(SpriteIds.BrickWallLeftCap),
             new Sprite(SpriteIds.BrickWallRightCap),
-            new Sprite(SpriteIds.BrickWallLeftCap) { Rotation = (RotationValue)RotationValue.RotationMode.Transpose },
-            new Sprite(SpriteIds.BrickWallRightCap) { Rotation = (RotationValue)RotationValue.RotationMode.Transpose },
+            new Sprite(SpriteIds.BrickWallLeftCap) { Rotation = (RotationValue)RotationValue.RotationMode.Rotate90 },
+            new Sprite(SpriteIds.BrickWallRightCap) { Rotation = (RotationValue)RotationValue.RotationMode.Rotate90 },
             new Sprite(SpriteIds.BrickWallJunction),
-            new Sprite(SpriteIds.BrickWallJunction) { Rotation = (RotationValue)RotationValue.RotationMode.Transpose },
+            new Sprite(SpriteIds.BrickWallJunction) { Rotation = (RotationValue)RotationValue.RotationMode.Rotate90 },
             new Sprite(SpriteIds.BrickWallLTopLeft),
             new Sprite(SpriteIds.BrickWallLTopRight),
             new Sprite(SpriteIds.BrickWallLBottomRight),
@@ -161,7 +161,7 @@ public class Bootstrapper : IPluginBootstrapper
                 {
                     ["Sprites"] = _ => brickWallSprites,
                     ["VisibilityThrough"] = _ => WallVisibilityThrough.None,
-                    ["Passability"] = _ => WallPassability.Imassable,
+                    ["Passability"] = _ => WallPassability.Solid,
                     ["IsCapital"] = _ => true,
                 },
             },
@@ -176,8 +176,8 @@ public class Bootstrapper : IPluginBootstrapper
                 [PenalTycoon.Base.PrefabIds.Wall] = new Dictionary<string, PrefabDef.ArgMapper>
                 {
                     ["Sprites"] = _ => fenceSprites,
-                    ["VisibilityThrough"] = _ => WallVisibilityThrough.Ethereal,
-                    ["Passability"] = _ => WallPassability.Creepers,
+                    ["VisibilityThrough"] = _ => WallVisibilityThrough.Full,
+                    ["Passability"] = _ => WallPassability.Barred,
                     ["IsCapital"] = _ => true,
                 },
             },

@@ -132,26 +132,26 @@ internal static class DemoScene
 		for (int x = tileX; x < tileX + width; ++x)
 		{
 			// Top wall
-			if (world.Map.GetExactTileWallForFloor(x, tileY, floor, WallDirection.North) == null || !ignoreExisting)
-				world.Map.PlaceTileWall(wallPrefabId, x, tileY, floor, WallDirection.North);
+			if (world.Map.GetExactTileWallForFloor(x, tileY, floor, WallDirection.Top) == null || !ignoreExisting)
+				world.Map.PlaceTileWall(wallPrefabId, x, tileY, floor, WallDirection.Top);
 
 			if (buildBottom)
 			{
 				// The bottom row is tileY + height - 1; for a 3-tall cell at row 6 that is row 8.
-				if (world.Map.GetExactTileWallForFloor(x, tileY + height - 1, floor, WallDirection.South) == null || !ignoreExisting)
-					world.Map.PlaceTileWall(wallPrefabId, x, tileY + height - 1, floor, WallDirection.South);
+				if (world.Map.GetExactTileWallForFloor(x, tileY + height - 1, floor, WallDirection.Bottom) == null || !ignoreExisting)
+					world.Map.PlaceTileWall(wallPrefabId, x, tileY + height - 1, floor, WallDirection.Bottom);
 			}
 		}
 
 		for (int y = tileY; y < tileY + height; ++y)
 		{
 			// Left wall
-			if (world.Map.GetExactTileWallForFloor(tileX, y, floor, WallDirection.West) == null || !ignoreExisting)
-				world.Map.PlaceTileWall(wallPrefabId, tileX, y, floor, WallDirection.West);
+			if (world.Map.GetExactTileWallForFloor(tileX, y, floor, WallDirection.Left) == null || !ignoreExisting)
+				world.Map.PlaceTileWall(wallPrefabId, tileX, y, floor, WallDirection.Left);
 
 			// Right wall
-			if (world.Map.GetExactTileWallForFloor(tileX + width - 1, y, floor, WallDirection.East) == null || !ignoreExisting)
-				world.Map.PlaceTileWall(wallPrefabId, tileX + width - 1, y, floor, WallDirection.East);
+			if (world.Map.GetExactTileWallForFloor(tileX + width - 1, y, floor, WallDirection.Right) == null || !ignoreExisting)
+				world.Map.PlaceTileWall(wallPrefabId, tileX + width - 1, y, floor, WallDirection.Right);
 		}
 	}
 
@@ -162,8 +162,8 @@ internal static class DemoScene
 	{
 		for (int x = tileX; x < tileX + width; ++x)
 		{
-			if (world.Map.GetExactTileWallForFloor(x, tileY, floor, WallDirection.North) == null || !ignoreExisting)
-				world.Map.PlaceTileWall(wallPrefabId, x, tileY, floor, WallDirection.North);
+			if (world.Map.GetExactTileWallForFloor(x, tileY, floor, WallDirection.Top) == null || !ignoreExisting)
+				world.Map.PlaceTileWall(wallPrefabId, x, tileY, floor, WallDirection.Top);
 		}
 	}
 
@@ -174,8 +174,8 @@ internal static class DemoScene
 	{
 		for (int y = tileY; y < tileY + height; ++y)
 		{
-			if (world.Map.GetExactTileWallForFloor(tileX, y, floor, WallDirection.West) == null || !ignoreExisting)
-				world.Map.PlaceTileWall(wallPrefabId, tileX, y, floor, WallDirection.West);
+			if (world.Map.GetExactTileWallForFloor(tileX, y, floor, WallDirection.Left) == null || !ignoreExisting)
+				world.Map.PlaceTileWall(wallPrefabId, tileX, y, floor, WallDirection.Left);
 		}
 	}
 

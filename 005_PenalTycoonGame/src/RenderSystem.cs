@@ -13,7 +13,6 @@ using PenalTycoon.Core.MapTile;
 using PenalTycoon.Core.TextureAtlasSupport;
 using PenalTycoon.Core.ECS.Component;
 using PenalTycoon.Core.ECS.Component.Floor;
-using PenalTycoon.Core.ECS.Component.Resource;
 using PenalTycoon.Core.ECS.Component.Wall;
 using PenalTycoon.Core.ECS.Component.Zone;
 using PenalTycoon.Core.Geometry;
@@ -408,7 +407,7 @@ class RenderSystem : IRenderSystem
     
     /// <summary>
     /// SpriteBatch rotates around the origin, which is Vector2.Zero here, so the draw position must
-    /// be the corner of the screen rect that ends up top-left after rotation. Example: at Deg90 a
+    /// be the corner of the screen rect that ends up top-left after rotation. Example: at Rotate90 a
     /// rect at X=0 with Width=96 is drawn from (96, 0).
     /// </summary>
     private static void CalculateDrawingParameters(
@@ -423,12 +422,12 @@ class RenderSystem : IRenderSystem
         // Calculate targetTopLeft
         targetTopLeft = sprite.Rotation.Mode switch
         {
-            RotationValue.RotationMode.Deg0 => new Vector2(fullSpriteRectOnScreen.X, fullSpriteRectOnScreen.Y),
-            RotationValue.RotationMode.Deg90 => new Vector2(fullSpriteRectOnScreen.X + fullSpriteRectOnScreen.Width,
+            RotationValue.RotationMode.None => new Vector2(fullSpriteRectOnScreen.X, fullSpriteRectOnScreen.Y),
+            RotationValue.RotationMode.Rotate90 => new Vector2(fullSpriteRectOnScreen.X + fullSpriteRectOnScreen.Width,
                 fullSpriteRectOnScreen.Y),
-            RotationValue.RotationMode.Deg180 => new Vector2(fullSpriteRectOnScreen.X + fullSpriteRectOnScreen.Width,
+            RotationValue.RotationMode.Rotate180 => new Vector2(fullSpriteRectOnScreen.X + fullSpriteRectOnScreen.Width,
                 fullSpriteRectOnScreen.Y + fullSpriteRectOnScreen.Height),
-            RotationValue.RotationMode.Deg270 => new Vector2(fullSpriteRectOnScreen.X,
+            RotationValue.RotationMode.Rotate270 => new Vector2(fullSpriteRectOnScreen.X,
                 fullSpriteRectOnScreen.Y + fullSpriteRectOnScreen.Height),
             _ => throw new ArgumentOutOfRangeException(nameof(sprite), "Custom rotation of sprite is not supported!")
         };
@@ -436,10 +435,10 @@ class RenderSystem : IRenderSystem
         // Calculate scale
         scale = sprite.Rotation.Mode switch
         {
-            RotationValue.RotationMode.Deg0 or RotationValue.RotationMode.Deg180 => new Vector2(
+            RotationValue.RotationMode.None or RotationValue.RotationMode.Rotate180 => new Vector2(
                 (float)fullSpriteRectOnScreen.Width / fullFrameRectInAtlas.Width,
                 (float)fullSpriteRectOnScreen.Height / fullFrameRectInAtlas.Height),
-            RotationValue.RotationMode.Deg90 or RotationValue.RotationMode.Deg270 => new Vector2(
+            RotationValue.RotationMode.Rotate90 or RotationValue.RotationMode.Rotate270 => new Vector2(
                 (float)fullSpriteRectOnScreen.Width / fullFrameRectInAtlas.Height,
                 (float)fullSpriteRectOnScreen.Height / fullFrameRectInAtlas.Width),
             _ => throw new ArgumentOutOfRangeException(nameof(sprite), "Custom rotation of sprite is not supported!")
@@ -459,7 +458,7 @@ class RenderSystem : IRenderSystem
             // Adjust trimmedFrameRectInAtlas based on rotation mode
             switch (sprite.Rotation.Mode)
             {
-                case RotationValue.RotationMode.Deg0:
+                case RotationValue.RotationMode.None:
                     trimmedFrameRectInAtlas = new Rectangle(
                         fullFrameRectInAtlas.X + (int)(offsetLeft / scale.X),
                         fullFrameRectInAtlas.Y + (int)(offsetTop / scale.Y),
@@ -473,7 +472,7 @@ class RenderSystem : IRenderSystem
                 // When rotated, each screen edge comes from a different atlas edge. Here screen
                 // top maps to atlas left and screen right maps to atlas top, which is why the
                 // offsets are swapped.
-                case RotationValue.RotationMode.Deg90:
+                case RotationValue.RotationMode.Rotate90:
                     trimmedFrameRectInAtlas = new Rectangle(
                         fullFrameRectInAtlas.X + (int)(offsetTop / scale.Y),
                         fullFrameRectInAtlas.Y + (int)(offsetRight / scale.X),
@@ -484,7 +483,7 @@ class RenderSystem : IRenderSystem
                     targetTopLeft += new Vector2(offsetLeft, offsetTop);
                     break;
 
-                case RotationValue.RotationMode.Deg180:
+                case RotationValue.RotationMode.Rotate180:
                     trimmedFrameRectInAtlas = new Rectangle(
                         fullFrameRectInAtlas.X + (int)(offsetRight / scale.X),
                         fullFrameRectInAtlas.Y + (int)(offsetBottom / scale.Y),
@@ -498,7 +497,7 @@ class RenderSystem : IRenderSystem
                     targetTopLeft += new Vector2(-offsetRight, -offsetBottom);
                     break;
 
-                case RotationValue.RotationMode.Deg270:
+                case RotationValue.RotationMode.Rotate270:
                     trimmedFrameRectInAtlas = new Rectangle(
                         fullFrameRectInAtlas.X + (int)(offsetBottom / scale.Y),
                         fullFrameRectInAtlas.Y + (int)(offsetLeft / scale.X),
@@ -587,7 +586,7 @@ class RenderSystem : IRenderSystem
         {
             var pos = entity.Get<Position>();
             var sprite = entity.Get<Sprite>();
-            if (!_textureAtlas.TryGet(sprite.SpriteId, ref spriteBounds))
+            if (!_textureAtlas.TryGet(sprite.SpriteId, out spriteBounds))
             {
                 failedSpriteIds.Add(sprite.SpriteId);
                 continue;
@@ -666,7 +665,7 @@ class RenderSystem : IRenderSystem
                 var visibleTileSprite = visibleTile.Get<Sprite>();
                 var visibleTileFloor = visibleTile.Get<Position>().Floor;
                 
-                if (!_textureAtlas.TryGet(visibleTileSprite.SpriteId, ref spriteBounds))
+                if (!_textureAtlas.TryGet(visibleTileSprite.SpriteId, out spriteBounds))
                 {
                     failedSpriteDefs.Add(visibleTileSprite.SpriteId);
                     continue;
@@ -791,7 +790,7 @@ class RenderSystem : IRenderSystem
             {
                 // Each cell owns only its Up and Left edges, so every shared edge is visited once
                 // across the whole map.
-                var upWall = world.Map.GetVisibleTileWallForFloor(x, y, camera.Floor, WallDirection.Up);
+                var upWall = world.Map.GetVisibleTileWallForFloor(x, y, camera.Floor, WallDirection.Top);
                 var leftWall = world.Map.GetVisibleTileWallForFloor(x, y, camera.Floor, WallDirection.Left);
 
                 var walls = new List<Entity>();
@@ -850,7 +849,7 @@ class RenderSystem : IRenderSystem
                     if (!IsVisible(fullWallBounds, bounds)) continue;
 
                     var sprite = wallSprites.GetSprite(orientation);
-                    if (!_textureAtlas.TryGet(sprite.SpriteId, ref spriteBounds))
+                    if (!_textureAtlas.TryGet(sprite.SpriteId, out spriteBounds))
                     {
                         failedSpriteIds.Add(sprite.SpriteId);
                         continue;
@@ -879,10 +878,10 @@ class RenderSystem : IRenderSystem
                         if (y > 0)
                         {
                             var above_left = world.Map.GetExactTileWallForFloor(x, y - 1, camera.Floor, WallDirection.Left) != null
-                                ? HorizontalWallJunction.LeftOut
+                                ? HorizontalWallJunction.Up
                                 : HorizontalWallJunction.None;
                             var above_right = world.Map.GetExactTileWallForFloor(x, y - 1, camera.Floor, WallDirection.Right) != null
-                                ? HorizontalWallJunction.LeftOut
+                                ? HorizontalWallJunction.Up
                                 : HorizontalWallJunction.None;
 
                             fullAttachments_left |= above_left;
@@ -890,10 +889,10 @@ class RenderSystem : IRenderSystem
                         }
 
                         var curLevel_left = world.Map.GetExactTileWallForFloor(x, y, camera.Floor, WallDirection.Left) != null
-                            ? HorizontalWallJunction.RightOut
+                            ? HorizontalWallJunction.Down
                             : HorizontalWallJunction.None;
                         var curLevel_right = world.Map.GetExactTileWallForFloor(x, y, camera.Floor, WallDirection.Right) != null
-                            ? HorizontalWallJunction.RightOut
+                            ? HorizontalWallJunction.Down
                             : HorizontalWallJunction.None;
 
                         fullAttachments_left |= curLevel_left;
@@ -901,8 +900,8 @@ class RenderSystem : IRenderSystem
 
                         if (x > 0)
                         {
-                            var left_up = world.Map.GetExactTileWallForFloor(x - 1, y, camera.Floor, WallDirection.Up) != null
-                                ? HorizontalWallJunction.DownOut
+                            var left_up = world.Map.GetExactTileWallForFloor(x - 1, y, camera.Floor, WallDirection.Top) != null
+                                ? HorizontalWallJunction.Left
                                 : HorizontalWallJunction.None;
                             fullAttachments_left |= left_up;
                         }
@@ -911,8 +910,8 @@ class RenderSystem : IRenderSystem
                         // at x+1 is still recorded, even on the last column.
                         if (x < world.Map.Width - 1)
                         {
-                            var right_up = world.Map.GetExactTileWallForFloor(x + 1, y, camera.Floor, WallDirection.Up) != null
-                                ? HorizontalWallJunction.UpOut
+                            var right_up = world.Map.GetExactTileWallForFloor(x + 1, y, camera.Floor, WallDirection.Top) != null
+                                ? HorizontalWallJunction.Right
                                 : HorizontalWallJunction.None;
                             fullAttachments_right |= right_up;
                         }
@@ -922,13 +921,13 @@ class RenderSystem : IRenderSystem
                         {
                             AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Right, wallSprites);
 
-                            if ((fullAttachments_left & HorizontalWallJunction.LeftOut) != 0)
-                                AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Up, wallSprites);
+                            if ((fullAttachments_left & HorizontalWallJunction.Up) != 0)
+                                AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Top, wallSprites);
                             
-                            if ((fullAttachments_left & HorizontalWallJunction.RightOut) != 0)
-                                AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Down, wallSprites);
+                            if ((fullAttachments_left & HorizontalWallJunction.Down) != 0)
+                                AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Bottom, wallSprites);
                             
-                            if ((fullAttachments_left & HorizontalWallJunction.DownOut) != 0)
+                            if ((fullAttachments_left & HorizontalWallJunction.Left) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Horizontal, wallSprites);
                         }
                         else
@@ -939,13 +938,13 @@ class RenderSystem : IRenderSystem
                         {
                             AddWallToCrosspoint(crosspoints, x + 1, y, floorZ, WallsCrosspoint.Left, wallSprites);
 
-                            if ((fullAttachments_right & HorizontalWallJunction.LeftOut) != 0)
-                                AddWallToCrosspoint(crosspoints, x + 1, y, floorZ, WallsCrosspoint.Up, wallSprites);
+                            if ((fullAttachments_right & HorizontalWallJunction.Up) != 0)
+                                AddWallToCrosspoint(crosspoints, x + 1, y, floorZ, WallsCrosspoint.Top, wallSprites);
                             
-                            if ((fullAttachments_right & HorizontalWallJunction.RightOut) != 0)
-                                AddWallToCrosspoint(crosspoints, x + 1, y, floorZ, WallsCrosspoint.Down, wallSprites);
+                            if ((fullAttachments_right & HorizontalWallJunction.Down) != 0)
+                                AddWallToCrosspoint(crosspoints, x + 1, y, floorZ, WallsCrosspoint.Bottom, wallSprites);
                             
-                            if ((fullAttachments_right & HorizontalWallJunction.UpOut) != 0)
+                            if ((fullAttachments_right & HorizontalWallJunction.Right) != 0)
                                 AddWallToCrosspoint(crosspoints, x + 1, y, floorZ, WallsCrosspoint.Horizontal, wallSprites);
                         }
                         else
@@ -958,22 +957,22 @@ class RenderSystem : IRenderSystem
 
                         if (x > 0)
                         {
-                            var left_up = world.Map.GetExactTileWallForFloor(x - 1, y, camera.Floor, WallDirection.Up) != null
-                                ? VerticalWallJunction.UpOut
+                            var left_up = world.Map.GetExactTileWallForFloor(x - 1, y, camera.Floor, WallDirection.Top) != null
+                                ? VerticalWallJunction.Left
                                 : VerticalWallJunction.None;
-                            var left_down = world.Map.GetExactTileWallForFloor(x - 1, y, camera.Floor, WallDirection.Down) != null
-                                ? VerticalWallJunction.UpOut
+                            var left_down = world.Map.GetExactTileWallForFloor(x - 1, y, camera.Floor, WallDirection.Bottom) != null
+                                ? VerticalWallJunction.Left
                                 : VerticalWallJunction.None;
 
                             fullAttachments_up |= left_up;
                             fullAttachments_down |= left_down;
                         }
 
-                        var curLevel_up = world.Map.GetExactTileWallForFloor(x, y, camera.Floor, WallDirection.Up) != null
-                            ? VerticalWallJunction.DownOut
+                        var curLevel_up = world.Map.GetExactTileWallForFloor(x, y, camera.Floor, WallDirection.Top) != null
+                            ? VerticalWallJunction.Right
                             : VerticalWallJunction.None;
-                        var curLevel_down = world.Map.GetExactTileWallForFloor(x, y, camera.Floor, WallDirection.Down) != null
-                            ? VerticalWallJunction.DownOut
+                        var curLevel_down = world.Map.GetExactTileWallForFloor(x, y, camera.Floor, WallDirection.Bottom) != null
+                            ? VerticalWallJunction.Right
                             : VerticalWallJunction.None;
 
                         fullAttachments_up |= curLevel_up;
@@ -982,7 +981,7 @@ class RenderSystem : IRenderSystem
                         if (y > 0)
                         {
                             var up_left = world.Map.GetExactTileWallForFloor(x, y - 1, camera.Floor, WallDirection.Left) != null
-                                ? VerticalWallJunction.LeftOut
+                                ? VerticalWallJunction.Up
                                 : VerticalWallJunction.None;
                             fullAttachments_up |= up_left;
                         }
@@ -990,7 +989,7 @@ class RenderSystem : IRenderSystem
                         if (y < world.Map.Height - 1)
                         {
                             var down_left = world.Map.GetExactTileWallForFloor(x, y + 1, camera.Floor, WallDirection.Left) != null
-                                ? VerticalWallJunction.RightOut
+                                ? VerticalWallJunction.Down
                                 : VerticalWallJunction.None;
                             fullAttachments_down |= down_left;
                         }
@@ -998,36 +997,36 @@ class RenderSystem : IRenderSystem
                         // Add crosspoints
                         if (fullAttachments_up != VerticalWallJunction.None)
                         {
-                            AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Down, wallSprites);
+                            AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Bottom, wallSprites);
 
-                            if ((fullAttachments_up & VerticalWallJunction.DownOut) != 0)
+                            if ((fullAttachments_up & VerticalWallJunction.Right) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Right, wallSprites);
                             
-                            if ((fullAttachments_up & VerticalWallJunction.UpOut) != 0)
+                            if ((fullAttachments_up & VerticalWallJunction.Left) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Left, wallSprites);
                             
-                            if ((fullAttachments_up & VerticalWallJunction.LeftOut) != 0)
+                            if ((fullAttachments_up & VerticalWallJunction.Up) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Vertical, wallSprites);
                         }
                         else
-                            AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Down, wallSprites);
+                            AddWallToCrosspoint(crosspoints, x, y, floorZ, WallsCrosspoint.Bottom, wallSprites);
 
 
                         if (fullAttachments_down != VerticalWallJunction.None)
                         {
-                            AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Up, wallSprites);
+                            AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Top, wallSprites);
 
-                            if ((fullAttachments_down & VerticalWallJunction.DownOut) != 0)
+                            if ((fullAttachments_down & VerticalWallJunction.Right) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Right, wallSprites);
                             
-                            if ((fullAttachments_down & VerticalWallJunction.UpOut) != 0)
+                            if ((fullAttachments_down & VerticalWallJunction.Left) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Left, wallSprites);
                             
-                            if ((fullAttachments_down & VerticalWallJunction.RightOut) != 0)
+                            if ((fullAttachments_down & VerticalWallJunction.Down) != 0)
                                 AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Vertical, wallSprites);
                         }
                         else
-                            AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Up, wallSprites);
+                            AddWallToCrosspoint(crosspoints, x, y + 1, floorZ, WallsCrosspoint.Top, wallSprites);
                     }
                     else
                     {
@@ -1065,7 +1064,7 @@ class RenderSystem : IRenderSystem
             // The sprite is picked from the combined arm flags. The corner uses the WallSprites of
             // the last wall that added an arm to it.
             var sprite = wallSprites.GetSprite(crosspoint);
-            if (!_textureAtlas.TryGet(sprite.SpriteId, ref spriteBounds))
+            if (!_textureAtlas.TryGet(sprite.SpriteId, out spriteBounds))
             {
                 failedSpriteIds.Add(sprite.SpriteId);
                 continue;
@@ -1123,7 +1122,7 @@ class RenderSystem : IRenderSystem
         WallsCrosspoint newWall,
         WallSprites wallSprites)
     {
-        var newValue = crosspoints.GetValueOrDefault((x, y, z), (WallsCrosspoint.None, wallSprites));
+        var newValue = crosspoints.GetValueOrDefault((x, y, z), (walls: WallsCrosspoint.None, sprites: wallSprites));
         newValue.walls |= newWall;
         if (newValue.walls == WallsCrosspoint.None) return;
         newValue.sprites = wallSprites;

@@ -37,6 +37,8 @@ namespace PenalTycoon.Core.MapTile.Wall
         Right = 1 << 1,
         Bottom = 1 << 2,
         Left = 1 << 3,
+        Horizontal = Left | Right,
+        Vertical = Top | Bottom,
     }
 
     /// <summary>
