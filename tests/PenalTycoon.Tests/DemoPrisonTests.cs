@@ -14,8 +14,7 @@ public class DemoPrisonTests
     [Fact]
     public void GameWorldBuildsTheDemoPrison()
     {
-        var world = GameWorld.Create();
-        world.CreateWorldMap(30, 30, PrefabIds.DirtTile);
+        var world = GameWorld.WithMap(30);
         DemoScene.Create(world, 1, 1);
 
         string FloorSprite(int x, int y, int z) => world.Map.GetExactTileForFloor(x, y, z)!.Get<Sprite>().SpriteId.Id;

@@ -15,4 +15,14 @@ internal static class GameWorld
         new PenalTycoon.DefaultTextureAtlasBuilder.Bootstrapper().Initialize(world);
         return world;
     }
+
+    /// <summary>
+    /// The same world with the square dirt map that Game1 creates before the demo prison.
+    /// </summary>
+    internal static World WithMap(int size)
+    {
+        var world = Create();
+        world.CreateWorldMap(size, size, PenalTycoon.MainContent.PrefabIds.DirtTile);
+        return world;
+    }
 }
