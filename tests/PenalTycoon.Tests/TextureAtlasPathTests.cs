@@ -1,14 +1,11 @@
-using PenalTycoon.Core.Geometry;
 using PenalTycoon.Core.TextureAtlasSupport;
 using PenalTycoon.Game;
+using PenalTycoon.Game.Conversions;
 
 namespace PenalTycoon.Tests;
 
 public class TextureAtlasPathTests
 {
-    private static bool Overlap(Rectangle a, Rectangle b) =>
-        a.X < b.X + b.Width && b.X < a.X + a.Width && a.Y < b.Y + b.Height && b.Y < a.Y + a.Height;
-
     [Fact]
     public void LoadContentBuildsCachesAndReadsBackTheAtlas()
     {
@@ -28,7 +25,7 @@ public class TextureAtlasPathTests
             var frame = atlas.Get(id);
             Assert.Equal((image.Width, image.Height), (frame.Width, frame.Height));
             Assert.Equal(image, atlas.BakedTexture.GetSubImage(frame.X, frame.Y, frame.Width, frame.Height));
-            Assert.DoesNotContain(ids, other => !other.Equals(id) && Overlap(frame, atlas.Get(other)));
+            Assert.DoesNotContain(ids, other => !other.Equals(id) && frame.ToXna().Intersects(atlas.Get(other).ToXna()));
         }
 
         new TextureAtlasCoordinator().WriteTextureAtlas(atlas);
