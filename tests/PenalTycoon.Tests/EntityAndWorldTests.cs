@@ -28,14 +28,15 @@ public class EntityAndWorldTests
     }
 
     [Fact]
-    public void ComponentsAreFoundByTheirInterfacesUntilRemoved()
+    public void ComponentsAreFoundByTheirInterfacesUntilReplacedOrRemoved()
     {
         var entity = new World().CreateEntity();
         entity.Add(new Position { X = 1, Y = 2, Floor = 0 });
+        entity.Add(new Position { X = 3, Y = 4, Floor = 0 });
 
         Assert.False(entity.Has<ICloneableComponent>());
         Assert.True(entity.Has<ICloneableComponent>(true));
-        Assert.IsType<Position>(Assert.Single(entity.GetAll<ICloneableComponent>()));
+        Assert.Equal(3, Assert.IsType<Position>(Assert.Single(entity.GetAll<ICloneableComponent>())).X);
 
         entity.Remove<Position>();
         Assert.False(entity.Has<ICloneableComponent>(true));

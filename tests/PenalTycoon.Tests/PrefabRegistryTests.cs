@@ -45,17 +45,26 @@ public class PrefabRegistryTests
         world.Prefabs.Register(Logged(log, "C", "B"));
         world.Prefabs.Create(Id("C"));
         Assert.Equal(["A7", "B", "C"], log);
+
+        // D names B before B's own base A: A is still built first, and once.
+        var d = Logged(log, "D", "B");
+        d.BasePrefabs[Id("A")] = new();
+        world.Prefabs.Register(d);
+        log.Clear();
+        world.Prefabs.Create(Id("D"));
+        Assert.Equal(["A7", "B", "D"], log);
     }
 
     [Fact]
-    public void DefaultValueSupplierFillsAMissingArgument()
+    public void EachDefinitionOfAnIdTakesItsArgumentOrItsDefault()
     {
         var world = new World();
         var log = new List<string>();
         world.Prefabs.Register(Logged(log, "A", args: new() { ["N"] = new() { Type = typeof(int), DefaultValueSupplier = () => 3 } }));
+        world.Prefabs.Register(Logged(log, "A", args: new() { ["M"] = new() { Type = typeof(int), DefaultValueSupplier = () => 5 } }));
         world.Prefabs.Create(Id("A"));
-        world.Prefabs.Create(Id("A"), new() { ["N"] = 4 });
-        Assert.Equal(["A3", "A4"], log);
+        world.Prefabs.Create(Id("A"), new() { ["N"] = 4, ["M"] = 6 });
+        Assert.Equal(["A3", "A5", "A4", "A6"], log);
     }
 
     [Fact]

@@ -27,6 +27,8 @@ public class Entity(World world) : IDisposable
 	public void Add<T>(T component) where T : IComponent
 	{
 		var type = typeof(T);
+		// A component already held under T is replaced, so it leaves the base-type index too.
+		Remove<T>();
 		// The entity stores the clone and not the passed instance, so the caller's object and the
 		// stored one can change independently.
 		if (component is ICloneableComponent cloneable)

@@ -63,11 +63,19 @@ public class PrefabRegistry
                 // Bases already built by an earlier definition of this id are skipped by later
                 // ones, so shared bases run once.
                 var constructed = new HashSet<PrefabDef>();
+                // An argument counts as used once any prefab in any definition's chain accepts it;
+                // leftovers fail after construction.
+                var nonUsedArgs = new HashSet<string>(args.Keys.ToArray());
                 foreach (var nextPrefab in prefabs)
                 {
-                    Create(nextPrefab, args, ref entity, constructed, out var constructedNew);
+                    Create(nextPrefab, args, ref entity, constructed, nonUsedArgs, out var constructedNew);
                     constructed.UnionWith(constructedNew);
                 }
+
+                // Factories have already run when this throws; the entity is removed below.
+                if (nonUsedArgs.Count > 0)
+                    throw new ArgumentException(
+                        $"Unknown arguments for prefab '{prefabId}': {string.Join(", ", nonUsedArgs)}");
 
                 return entity;
             }
@@ -88,7 +96,7 @@ public class PrefabRegistry
     /// through every factory.
     /// </summary>
     private void Create(PrefabDef prefab, Dictionary<string, object> args, ref Entity entity,
-        in HashSet<PrefabDef> constructedBefore, out List<PrefabDef> constructedAfter)
+        in HashSet<PrefabDef> constructedBefore, HashSet<string> nonUsedArgs, out List<PrefabDef> constructedAfter)
     {
         if (prefab.IsAbstract)
             throw new InvalidOperationException($"Cannot create entity from abstract prefab '{prefab.Id}'.");
@@ -104,9 +112,6 @@ public class PrefabRegistry
             });
 
         constructedAfter = new List<PrefabDef>();
-        // An argument counts as used once any prefab in the chain accepts it; leftovers fail after
-        // construction.
-        var nonUsedArgs = new HashSet<string>(args.Keys.ToArray());
         // Constructing = bubbling from base to top
         foreach (var prefabWithArgs in prefabsWithArgsToConstruct)
         {
@@ -131,11 +136,6 @@ public class PrefabRegistry
             entity = basePrefab.Factory(_world, entity, baseArgs);
             constructedAfter.Add(basePrefab);
         }
-
-        // Factories have already run when this throws; the caller removes the entity.
-        if (nonUsedArgs.Count > 0)
-            throw new ArgumentException(
-                $"Unknown arguments for prefab '{prefab.Id}': {string.Join(", ", nonUsedArgs)}");
     }
 
     /// <summary>
@@ -176,17 +176,21 @@ public class PrefabRegistry
                     });
         }
 
-        // Bases found at this level are marked discovered so deeper recursion does not add them
+        // Bases are marked discovered as they are reached, so deeper recursion does not add them
         // twice.
         var alreadyDiscoveredPlusDependencies = new HashSet<PrefabDef>(alreadyDiscovered);
-        alreadyDiscoveredPlusDependencies
-            .UnionWith(basePrefabsChain.Select(x => x.Prefab)
-                .ToImmutableHashSet());
 
         // bubbling from base to top (base prefabs must be constructed first)
         for (var node = basePrefabsChain.First; node != null; node = node.Next)
         {
             var opWithArgs = node.Value; // The prefab that owns the base prefabs points to a possibly wrong definition
+            // A base that an earlier sibling's chain has already put before that sibling is dropped.
+            if (!alreadyDiscoveredPlusDependencies.Add(opWithArgs.Prefab))
+            {
+                node = node.Previous!;
+                basePrefabsChain.Remove(node.Next!);
+                continue;
+            }
             foreach (var baseOpWithArgs in GetBasePrefabsChain(opWithArgs.Prefab,
                          alreadyDiscoveredPlusDependencies.ToImmutableHashSet(), visitedBasePrefabIds))
             {
