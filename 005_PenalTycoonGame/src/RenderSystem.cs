@@ -517,6 +517,10 @@ class RenderSystem : IRenderSystem
             // With no trimming the whole atlas frame is used and the anchor stays unchanged.
             trimmedFrameRectInAtlas = fullFrameRectInAtlas;
         }
+
+        // The factors above are per screen axis; SpriteBatch scales the frame before rotating it.
+        if (sprite.Rotation.Mode is RotationValue.RotationMode.Rotate90 or RotationValue.RotationMode.Rotate270)
+            scale = new Vector2(scale.Y, scale.X);
     }
 
     private void InitCameraStateDebugLinesComponent()

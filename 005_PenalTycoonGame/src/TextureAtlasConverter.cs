@@ -70,7 +70,7 @@ class TextureAtlasConverter
         // Each Color is 4 bytes, e.g. a 2x2 texture gives 16 bytes, copied raw in the Color's
         // memory layout.
         var bytes = new byte[colors.Length * 4];
-        Buffer.BlockCopy(colors, 0, bytes, 0, bytes.Length);
+        System.Runtime.InteropServices.MemoryMarshal.AsBytes(colors.AsSpan()).CopyTo(bytes);
         return new CoreRawImage((uint)w, (uint)h, bytes);
     }
 }

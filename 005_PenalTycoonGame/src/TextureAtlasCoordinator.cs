@@ -114,7 +114,7 @@ internal class TextureAtlasCoordinator
     internal void WriteTextureAtlas(CoreTextureAtlas textureAtlas)
     {
         // Save atlas resources image:
-        using var atlasWriteFileStream = _fileStorageCoordinator.OpenFile("Game", "textureAtlas.png", FileMode.OpenOrCreate, FileAccess.Write);
+        using var atlasWriteFileStream = _fileStorageCoordinator.OpenFile("Game", "textureAtlas.png", FileMode.Create, FileAccess.Write);
         if (atlasWriteFileStream is null) throw new IOException("Failed to create texture atlas baked texture file.");
 
         var w = textureAtlas.BakedTexture.Width;
